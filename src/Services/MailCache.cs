@@ -91,7 +91,8 @@ public static class MailCache
         {
             // Önce .tmp dosyasına yazılır, sonra taşınır; yazma yarıda kesilirse eski cache bozulmadan kalır.
             File.WriteAllText(destination + ".tmp", json);
-            File.Move(destination + ".tmp", destination, overwrite: true);
+            File.Delete(destination);
+            File.Move(destination + ".tmp", destination);
         }
     }
 

@@ -1,0 +1,7 @@
+namespace PelneVel;
+
+public enum AppLang
+{
+    Tr,
+    En,
+}

@@ -1,0 +1,6 @@
+namespace PelneVel.Models;
+
+public class OAuthConfig
+{
+    public string? MicrosoftClientId { get; set; }
+}
