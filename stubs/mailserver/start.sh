@@ -98,10 +98,10 @@ service imap-login {
 CONF
 chown -R dovecot:dovecot "$STATE/mail"
 chmod 755 "$STATE"
-dovecot -c "$STATE/dovecot.conf"
+dovecot -c "$STATE/dovecot.conf" </dev/null >/dev/null 2>&1
 
 PELNEVEL_MAIL_STATE=$STATE nohup /usr/bin/python3 "$HERE/smtpd.py" "$SMTP_PORT" "$SMTPS_PORT" \
-  > "$STATE/smtpd.log" 2>&1 &
+  < /dev/null > "$STATE/smtpd.log" 2>&1 &
 echo $! > "$STATE/smtpd.pid"
 for _ in $(seq 50); do
   if (echo > /dev/tcp/127.0.0.1/$IMAPS_PORT) 2>/dev/null && (echo > /dev/tcp/127.0.0.1/$SMTPS_PORT) 2>/dev/null; then break; fi
