@@ -7,6 +7,9 @@ using MailKit.Security;
 using MimeKit;
 using PelneVel.Models;
 
+// The tests share the stub server's mailboxes and the process environment.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace PelneVel.Tests;
 
 /// <summary>
@@ -114,24 +117,43 @@ internal static class Harness
             await body(form);
         });
 
-    public static void RunOnUi<T>(Func<T> create, Func<T, Task> body) where T : Form
+    // Mono's WinForms marshals awaits back to the first UI thread it saw, so every form of the
+    // test run lives on this one thread.
+    private static readonly Lazy<Control> Ui = new(() =>
     {
-        Exception? error = null;
+        Control? invoker = null;
+        using var ready = new ManualResetEventSlim();
         var thread = new Thread(() =>
         {
-            var form = create();
-            form.Shown += async (_, __) =>
-            {
-                try { await body(form); }
-                catch (Exception ex) { error = ex; }
-                finally { Application.ExitThread(); }
-            };
-            Application.Run(form);
-        });
+            invoker = new Control();
+            invoker.CreateControl();
+            ready.Set();
+            Application.Run();
+        }) { IsBackground = true };
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
-        if (!thread.Join(TimeSpan.FromMinutes(3))) throw new TimeoutException("UI test did not end");
-        if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+        ready.Wait();
+        return invoker!;
+    });
+
+    public static void RunOnUi<T>(Func<T> create, Func<T, Task> body) where T : Form
+    {
+        var done = new TaskCompletionSource<bool>();
+        Ui.Value.BeginInvoke(new Action(async () =>
+        {
+            T? form = null;
+            try
+            {
+                form = create();
+                form.Show();
+                await body(form);
+                done.SetResult(true);
+            }
+            catch (Exception ex) { done.SetException(ex); }
+            finally { form?.Dispose(); }
+        }));
+        if (!((IAsyncResult)done.Task).AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(3))) throw new TimeoutException("UI test did not end");
+        done.Task.GetAwaiter().GetResult();
     }
 
     public static T Field<T>(object o, string name) =>
