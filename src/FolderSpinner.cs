@@ -16,6 +16,8 @@ internal sealed class FolderSpinner : Control
         _timer.Tick += (_, __) => { _angle = (_angle + 30) % 360; Invalidate(); };
     }
 
+    public bool Running => _timer.Enabled;
+
     public void Start() { Visible = true; _timer.Start(); }
 
     public void Stop() { _timer.Stop(); Visible = false; }

@@ -20,8 +20,9 @@ public partial class Form1 : Form
         item.SubItems.Add(m.FolderPath);
         if (!m.Seen) item.Font = _accountNodeFont;
         e.Item = item;
-        // Asking for the last row pages in older mail while the server has more.
-        if (e.ItemIndex == _view.Count - 1 && _moreAvailable && !_loadingMore)
+        // Asking for the last row pages in older mail while the server has more; not while the
+        // folder itself is still being refreshed, whose cache the page would build on.
+        if (e.ItemIndex == _view.Count - 1 && _moreAvailable && !_loadingMore && !_folderSpinner.Running)
             BeginInvoke(new Action(() => _ = LoadMoreAsync()));
     }
 
@@ -61,6 +62,9 @@ public partial class Form1 : Form
     {
         ClearDetail();
         int token = _detailToken;
+        // The loading text gives way to what the status said before, unless something newer
+        // (such as an action's result) has replaced it meanwhile.
+        string before = lblStatus.Text;
         lblStatus.Text = Loc.T("st.loading");
         try
         {
@@ -96,7 +100,7 @@ public partial class Form1 : Form
             }
             flpAttachments.Visible = attachments.Count > 0;
             SetDetailButtons(true, msg.HtmlBody != null, attachments.Count > 0);
-            lblStatus.Text = Loc.T("status.ready");
+            if (lblStatus.Text == Loc.T("st.loading")) lblStatus.Text = before;
 
             if (!mail.Seen)
             {

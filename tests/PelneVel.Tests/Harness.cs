@@ -95,6 +95,14 @@ internal static class Harness
         return items.Select(s => (s.Envelope.Subject, s.Flags!.Value.HasFlag(MessageFlags.Seen))).ToList();
     }
 
+    public static async Task<IList<UniqueId>> UidsAsync(EmailAccount a, string folder)
+    {
+        using var client = await ImapAsync(a);
+        var f = await client.GetFolderAsync(folder);
+        await f.OpenAsync(FolderAccess.ReadOnly);
+        return await f.SearchAsync(SearchQuery.All);
+    }
+
     public static async Task<MimeMessage> OnlyMessageAsync(EmailAccount a, string folder)
     {
         using var client = await ImapAsync(a);
@@ -170,7 +178,7 @@ internal static class Harness
         var end = DateTime.UtcNow.AddSeconds(seconds);
         while (!condition())
         {
-            if (DateTime.UtcNow > end) throw new TimeoutException("condition not met");
+            if (DateTime.UtcNow > end) throw new TimeoutException("condition not met; open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().FullName + "/" + f.Visible + "/" + f.Text)));
             await Task.Delay(100);
         }
     }
@@ -200,12 +208,27 @@ internal static class Harness
         var node = tree.Nodes[account].Nodes[(int)kind];
         if (tree.SelectedNode == node) await CallAsync(form, "LoadFolderAsync", node.Tag);
         else tree.SelectedNode = node;
-        await Until(() => !Field<FolderSpinner>(form, "_folderSpinner").Visible);
+        await Until(() => !Field<FolderSpinner>(form, "_folderSpinner").Running);
     }
 
     public static List<MailSummary> View(Form1 form) => Field<List<MailSummary>>(form, "_view");
 
     public static string Status(Form1 form) => Field<ToolStripStatusLabel>(form, "lblStatus").Text;
+
+    public static int IndexOf(Form1 form, string subject) => View(form).FindIndex(m => m.Subject == subject);
+
+    public static void Tick(Form1 form, params string[] subjects)
+    {
+        foreach (var s in subjects) Call(form, "ToggleTick", IndexOf(form, s));
+    }
+
+    /// <summary>Clicks a toolbar button or menu item and waits for the status line to read the text.</summary>
+    public static async Task ClickAndWait(Form1 form, string item, string status)
+    {
+        Field<ToolStripItem>(form, item).PerformClick();
+        try { await Until(() => Status(form) == status); }
+        catch (TimeoutException ex) { throw new TimeoutException("status: " + Status(form) + "; view: " + string.Join(",", View(form).Select(m => m.Subject)) + "; " + ex.Message); }
+    }
 
     public static void Select(Form1 form, int index)
     {
