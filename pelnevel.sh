@@ -21,6 +21,7 @@ with_display() {
 
 install_missing
 stubs/mailserver/start.sh
+stubs/update/start.sh
 case "${1:-test}" in
   test)
     log=$(mktemp)
