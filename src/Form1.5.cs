@@ -298,14 +298,15 @@ public partial class Form1 : Form
         foreach (Control c in flpAttachments.Controls.Cast<Control>().ToArray()) c.Dispose();
         flpAttachments.Visible = false;
         if (_webReady) webBody.NavigateToString("<html></html>");
-        SetDetailButtons(false, false, false);
+        SetDetailButtons(false, false, false, false);
     }
 
-    private void SetDetailButtons(bool open, bool html, bool attachments)
+    // The actions on the list's selection are offered only while the open mail is the listed one,
+    // not a search hit.
+    private void SetDetailButtons(bool open, bool listed, bool html, bool attachments)
     {
-        foreach (var b in new[] { tsbReply, tsbReplyAll, tsbForward, tsbAllHeaders, tsbDetailArchive,
-                     tsbDetailTrash, tsbDetailBlacklist, tsbDetailDelete })
-            b.Enabled = open;
+        tsbReply.Enabled = tsbReplyAll.Enabled = tsbForward.Enabled = tsbAllHeaders.Enabled = open;
+        tsbDetailArchive.Enabled = tsbDetailTrash.Enabled = tsbDetailBlacklist.Enabled = tsbDetailDelete.Enabled = open && listed;
         tsbOpenHtml.Enabled = html;
         tsbSaveAttachments.Enabled = attachments;
     }

@@ -73,10 +73,11 @@ public partial class Form1 : Form
             if (token != _detailToken || IsDisposed) return;
             _openMessage = msg;
             var attachments = msg.Attachments.OfType<MimePart>().ToList();
+            bool listed = _view.Contains(mail);
             var lines = new List<string>
             {
                 (string.IsNullOrWhiteSpace(msg.Subject) ? Loc.T("hdr.noSubject") : msg.Subject)
-                    + (_view.Contains(mail) ? "" : "  " + Loc.T("hdr.searchResult")),
+                    + (listed ? "" : "  " + Loc.T("hdr.searchResult")),
                 Loc.T("hdr.from") + ": " + msg.From,
                 Loc.T("hdr.to") + ": " + msg.To,
             };
@@ -99,7 +100,7 @@ public partial class Form1 : Form
                 flpAttachments.Controls.Add(button);
             }
             flpAttachments.Visible = attachments.Count > 0;
-            SetDetailButtons(true, msg.HtmlBody != null, attachments.Count > 0);
+            SetDetailButtons(true, listed, msg.HtmlBody != null, attachments.Count > 0);
             if (lblStatus.Text == Loc.T("st.loading")) lblStatus.Text = before;
 
             if (!mail.Seen)

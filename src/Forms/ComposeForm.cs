@@ -89,7 +89,7 @@ public class ComposeForm : Form
         var header = new System.Text.StringBuilder()
             .Append(Loc.T("cf.quote.from")).Append(original.From).Append("\r\n")
             .Append(Loc.T("cf.quote.date")).Append(original.Date.LocalDateTime.ToString("f")).Append("\r\n");
-        string body = original.TextBody ?? "";
+        string body = (original.TextBody ?? "").TrimEnd();
         if (_mode == Mode.Forward)
         {
             _subject.Text = subject.StartsWith("Fwd:", StringComparison.OrdinalIgnoreCase) ? subject : "Fwd: " + subject;
