@@ -82,6 +82,7 @@ public partial class Form1 : Form
                 Loc.T("hdr.to") + ": " + msg.To,
             };
             if (msg.Cc.Count > 0) lines.Add(Loc.T("hdr.cc") + ": " + msg.Cc);
+            if (msg.Bcc.Count > 0) lines.Add(Loc.T("hdr.bcc") + ": " + msg.Bcc);
             if (msg.ReplyTo.Count > 0) lines.Add(Loc.T("hdr.replyTo") + ": " + msg.ReplyTo);
             lines.Add(Loc.T("hdr.date") + ": " + mail.Date.LocalDateTime.ToString("f"));
             if (attachments.Count > 0) lines.Add(Loc.T("hdr.attachments") + ": " + string.Join(", ", attachments.Select(a => a.FileName)));

@@ -105,7 +105,7 @@ public class AddAccountForm : Form
 
     private void Row(Label? label, Control control)
     {
-        if (label != null) { label.Anchor = AnchorStyles.Left; label.AutoSize = true; }
+        if (label != null) { label.Anchor = AnchorStyles.Left; label.AutoSize = true; label.MaximumSize = new Size(200, 0); }
         _grid.Controls.Add(label ?? new Label { AutoSize = true });
         _grid.Controls.Add(control);
     }
