@@ -290,29 +290,46 @@ public static class ImapService
         catch (FolderNotFoundException) { return null; }
     }
 
+    /// <summary>
+    /// Runs the action, folder by folder, on the mail each folder still holds. Mail in the folder
+    /// named by skip is counted apart; mail the server no longer has counts as missing.
+    /// </summary>
+    private static async Task<(int Done, int Skipped, int Missing)> ForEachFolderAsync(ImapClient client, Folders folders,
+        IEnumerable<MailRef> refs, IMailFolder? skip, string progressKey, IProgress<string>? progress,
+        Func<IMailFolder, IList<UniqueId>, IEnumerable<MailRef>, Task> act, CancellationToken ct)
+    {
+        int done = 0, skipped = 0, missing = 0;
+        foreach (var group in refs.GroupBy(r => r.FolderPath))
+        {
+            var uids = group.Select(r => r.UniqueId).ToList();
+            if (group.Key == skip?.FullName) { skipped += uids.Count; continue; }
+            var folder = await FolderOfAsync(client, folders, group.Key, ct);
+            if (folder == null) { missing += uids.Count; continue; }
+            progress?.Report(Loc.T(progressKey, folder.Name, uids.Count));
+            await OpenAsync(folder, ct);
+            var present = await PresentAsync(folder, uids, ct);
+            missing += uids.Count - present.Count;
+            if (present.Count == 0) continue;
+            await act(folder, present, group);
+            done += present.Count;
+        }
+        return (done, skipped, missing);
+    }
+
+    private static string Counted(string key, int count) => count > 0 ? Loc.T(key, count) : "";
+
     public static async Task<MailActionResult> MarkManySeenAsync(EmailAccount account, IEnumerable<MailRef> refs, bool seen,
         IProgress<string>? progress, CancellationToken ct = default)
     {
         using var client = await ConnectAsync(account, ct);
         var folders = await GetFoldersAsync(client, ct);
-        int done = 0, missing = 0;
-        foreach (var group in refs.GroupBy(r => r.FolderPath))
-        {
-            var folder = await FolderOfAsync(client, folders, group.Key, ct);
-            var uids = group.Select(r => r.UniqueId).ToList();
-            if (folder == null) { missing += uids.Count; continue; }
-            progress?.Report(Loc.T("im.prog.marking", folder.Name, uids.Count));
-            await OpenAsync(folder, ct);
-            var present = await PresentAsync(folder, uids, ct);
-            missing += uids.Count - present.Count;
-            if (present.Count == 0) continue;
-            if (seen) await folder.AddFlagsAsync(present, MessageFlags.Seen, true, ct);
-            else await folder.RemoveFlagsAsync(present, MessageFlags.Seen, true, ct);
-            done += present.Count;
-        }
+        var (done, _, missing) = await ForEachFolderAsync(client, folders, refs, null, "im.prog.marking", progress,
+            (folder, uids, _) => seen
+                ? folder.AddFlagsAsync(uids, MessageFlags.Seen, true, ct)
+                : folder.RemoveFlagsAsync(uids, MessageFlags.Seen, true, ct), ct);
         await client.DisconnectAsync(true, CancellationToken.None);
         return new MailActionResult(done > 0, Loc.T("im.res.marked", done, Loc.T(seen ? "im.res.markedRead" : "im.res.markedUnread"))
-            + (missing > 0 ? Loc.T("im.res.notFound", missing) : ""));
+            + Counted("im.res.notFound", missing));
     }
 
     /// <summary>
@@ -324,26 +341,12 @@ public static class ImapService
     {
         using var client = await ConnectAsync(account, ct);
         var folders = await GetFoldersAsync(client, ct);
-        if (folders.Trash == null) return new MailActionResult(false, Loc.T("im.trashNotFound"));
-        int moved = 0, inTrash = 0, missing = 0;
-        foreach (var group in refs.GroupBy(r => r.FolderPath))
-        {
-            var uids = group.Select(r => r.UniqueId).ToList();
-            if (group.Key == folders.Trash.FullName) { inTrash += uids.Count; continue; }
-            var folder = await FolderOfAsync(client, folders, group.Key, ct);
-            if (folder == null) { missing += uids.Count; continue; }
-            progress?.Report(Loc.T("im.prog.trashing", folder.Name, uids.Count));
-            await OpenAsync(folder, ct);
-            var present = await PresentAsync(folder, uids, ct);
-            missing += uids.Count - present.Count;
-            if (present.Count == 0) continue;
-            await folder.MoveToAsync(present, folders.Trash, ct);
-            moved += present.Count;
-        }
+        if (folders.Trash is not { } trash) return new MailActionResult(false, Loc.T("im.trashNotFound"));
+        var (moved, inTrash, missing) = await ForEachFolderAsync(client, folders, refs, trash, "im.prog.trashing", progress,
+            (folder, uids, _) => folder.MoveToAsync(uids, trash, ct), ct);
         await client.DisconnectAsync(true, CancellationToken.None);
         return new MailActionResult(moved > 0, Loc.T("im.res.trashed", moved)
-            + (inTrash > 0 ? Loc.T("im.res.inTrash", inTrash) : "")
-            + (missing > 0 ? Loc.T("im.res.notFound", missing) : ""));
+            + Counted("im.res.inTrash", inTrash) + Counted("im.res.notFound", missing));
     }
 
     /// <summary>
@@ -356,25 +359,13 @@ public static class ImapService
         using var client = await ConnectAsync(account, ct);
         var folders = await GetFoldersAsync(client, ct);
         var list = refs.ToList();
-        int done = 0, inArchive = 0, missing = 0;
-        string result;
-        if (folders.Archive != null)
+        MailActionResult result;
+        if (folders.Archive is { } archive)
         {
-            foreach (var group in list.GroupBy(r => r.FolderPath))
-            {
-                var uids = group.Select(r => r.UniqueId).ToList();
-                if (group.Key == folders.Archive.FullName) { inArchive += uids.Count; continue; }
-                var folder = await FolderOfAsync(client, folders, group.Key, ct);
-                if (folder == null) { missing += uids.Count; continue; }
-                progress?.Report(Loc.T("im.prog.archiving", folder.Name, uids.Count));
-                await OpenAsync(folder, ct);
-                var present = await PresentAsync(folder, uids, ct);
-                missing += uids.Count - present.Count;
-                if (present.Count == 0) continue;
-                await folder.MoveToAsync(present, folders.Archive, ct);
-                done += present.Count;
-            }
-            result = Loc.T("im.res.archived", done);
+            var (done, inArchive, missing) = await ForEachFolderAsync(client, folders, list, archive, "im.prog.archiving", progress,
+                (folder, uids, _) => folder.MoveToAsync(uids, archive, ct), ct);
+            result = new(done > 0, Loc.T("im.res.archived", done)
+                + Counted("im.res.inArchive", inArchive) + Counted("im.res.notFound", missing));
         }
         else if (folders.All != null)
         {
@@ -383,15 +374,11 @@ public static class ImapService
             progress?.Report(Loc.T("im.prog.removingFromInbox", inInbox.Count));
             await folders.Inbox.AddFlagsAsync(inInbox, MessageFlags.Deleted, true, ct);
             await folders.Inbox.ExpungeAsync(inInbox, ct);
-            done = inInbox.Count;
-            missing = list.Count - done;
-            result = Loc.T("im.res.archivedRemoved", done);
+            result = new(true, Loc.T("im.res.archivedRemoved", inInbox.Count) + Counted("im.res.skipped", list.Count - inInbox.Count));
         }
         else return new MailActionResult(false, Loc.T("im.archiveNotFound"));
         await client.DisconnectAsync(true, CancellationToken.None);
-        return new MailActionResult(done > 0, result
-            + (inArchive > 0 ? Loc.T("im.res.inArchive", inArchive) : "")
-            + (missing > 0 ? Loc.T("im.res.skipped", missing) : ""));
+        return result;
     }
 
     private static async Task<List<UniqueId>> FindInInboxAsync(IMailFolder inbox, IEnumerable<MailRef> refs, CancellationToken ct)
@@ -416,31 +403,21 @@ public static class ImapService
     {
         using var client = await ConnectAsync(account, ct);
         var folders = await GetFoldersAsync(client, ct);
-        int deleted = 0, missing = 0;
         var viaTrash = new List<string>();
-        foreach (var group in refs.GroupBy(r => r.FolderPath))
-        {
-            var folder = await FolderOfAsync(client, folders, group.Key, ct);
-            var uids = group.Select(r => r.UniqueId).ToList();
-            if (folder == null) { missing += uids.Count; continue; }
-            progress?.Report(Loc.T("im.prog.deleting", folder.Name, uids.Count));
-            await OpenAsync(folder, ct);
-            var present = await PresentAsync(folder, uids, ct);
-            missing += uids.Count - present.Count;
-            if (present.Count == 0) continue;
-            if (folders.All != null && folders.Trash != null && folder != folders.Trash)
+        var (deleted, _, missing) = await ForEachFolderAsync(client, folders, refs, null, "im.prog.deleting", progress,
+            async (folder, uids, group) =>
             {
-                var ids = group.Where(r => present.Contains(r.UniqueId) && r.MessageId.Length > 0).Select(r => r.MessageId);
-                viaTrash.AddRange(ids);
-                await folder.MoveToAsync(present, folders.Trash, ct);
-            }
-            else
-            {
-                await folder.AddFlagsAsync(present, MessageFlags.Deleted, true, ct);
-                await folder.ExpungeAsync(present, ct);
-            }
-            deleted += present.Count;
-        }
+                if (folders.All != null && folders.Trash != null && folder != folders.Trash)
+                {
+                    viaTrash.AddRange(group.Where(r => uids.Contains(r.UniqueId) && r.MessageId.Length > 0).Select(r => r.MessageId));
+                    await folder.MoveToAsync(uids, folders.Trash, ct);
+                }
+                else
+                {
+                    await folder.AddFlagsAsync(uids, MessageFlags.Deleted, true, ct);
+                    await folder.ExpungeAsync(uids, ct);
+                }
+            }, ct);
         if (viaTrash.Count > 0)
         {
             progress?.Report(Loc.T("im.prog.trashPurge", viaTrash.Count));
@@ -455,8 +432,7 @@ public static class ImapService
             }
         }
         await client.DisconnectAsync(true, CancellationToken.None);
-        return new MailActionResult(deleted > 0, Loc.T("im.res.deleted", deleted)
-            + (missing > 0 ? Loc.T("im.res.notFound", missing) : ""));
+        return new MailActionResult(deleted > 0, Loc.T("im.res.deleted", deleted) + Counted("im.res.notFound", missing));
     }
 
     /// <summary>Archives one message; the result text says why nothing changed.</summary>
