@@ -35,8 +35,3 @@ internal sealed class FolderSpinner : Control
         base.Dispose(disposing);
     }
 }
-
-/// <summary>The reading pane's Text / HTML tabs.</summary>
-internal sealed class DarkTabControl : TabControl
-{
-}

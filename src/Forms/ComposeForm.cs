@@ -1,4 +1,3 @@
-using System.IO;
 using Microsoft.Web.WebView2.WinForms;
 using MimeKit;
 using PelneVel.Models;
@@ -14,7 +13,6 @@ public class ComposeForm : Form
     private readonly List<EmailAccount> _accounts;
     private readonly MimeMessage? _original;
     private readonly Mode _mode;
-    private readonly List<MimeEntity> _forwarded = new();
     private readonly ToolTip _tips = new();
     private readonly ComboBox _from = new() { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
     private readonly TextBox _to = new() { Dock = DockStyle.Fill };
@@ -26,7 +24,8 @@ public class ComposeForm : Form
     private readonly TextBox _html = new() { Multiline = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both, AcceptsReturn = true };
     private readonly TabPage _previewTab = new();
     private WebView2? _preview;
-    private readonly ListBox _attachments = new() { Dock = DockStyle.Fill, Height = 60 };
+    // File paths to attach, and a forward's original attachments (MimeEntity).
+    private readonly ListBox _attachments = new() { Dock = DockStyle.Fill, Height = 60, FormattingEnabled = true };
     private readonly Label _status = new() { AutoSize = true };
     private readonly Button _send = new() { AutoSize = true };
 
@@ -69,6 +68,7 @@ public class ComposeForm : Form
         var cancel = new Button { Text = Loc.T("act.cancel"), AutoSize = true, DialogResult = DialogResult.Cancel };
         var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, FlowDirection = FlowDirection.RightToLeft };
         buttons.Controls.AddRange(new Control[] { cancel, _send, remove, attach, _status });
+        _attachments.Format += (_, e) => { if (e.ListItem is MimePart part) e.Value = part.FileName ?? "?"; };
         var attachPanel = new Panel { Dock = DockStyle.Bottom, Height = 64 };
         attachPanel.Controls.Add(_attachments);
 
@@ -96,8 +96,7 @@ public class ComposeForm : Form
             header.Append(Loc.T("cf.quote.to")).Append(original.To).Append("\r\n")
                 .Append(Loc.T("cf.quote.subject")).Append(subject).Append("\r\n\r\n");
             _text.Text = Loc.T("cf.quote.forwarded") + header + body;
-            _forwarded.AddRange(original.Attachments);
-            foreach (var a in _forwarded) _attachments.Items.Add(a is MimePart p ? p.FileName ?? "?" : "?");
+            _attachments.Items.AddRange(original.Attachments.ToArray<object>());
             return;
         }
         _subject.Text = subject.StartsWith("Re:", StringComparison.OrdinalIgnoreCase) ? subject : "Re: " + subject;
@@ -149,9 +148,11 @@ public class ComposeForm : Form
         }
         var builder = new BodyBuilder { TextBody = _text.Text };
         if (_html.Text.Trim().Length > 0) builder.HtmlBody = _html.Text;
-        foreach (var item in _attachments.Items.OfType<string>().Where(File.Exists))
-            builder.Attachments.Add(item);
-        foreach (var entity in _forwarded) builder.Attachments.Add(entity);
+        foreach (var item in _attachments.Items)
+        {
+            if (item is MimeEntity entity) builder.Attachments.Add(entity);
+            else builder.Attachments.Add((string)item);
+        }
         message.Body = builder.ToMessageBody();
         return message;
     }
@@ -163,6 +164,7 @@ public class ComposeForm : Form
         MimeMessage message;
         try { message = BuildMessage(account); }
         catch (ParseException ex) { _status.Text = Loc.T("cf.st.addressErr", ex.Message); return; }
+        catch (Exception ex) { _status.Text = Loc.T("cf.st.sendFail", ex.Message); return; }
         _status.Text = Loc.T("cf.st.sending");
         _send.Enabled = false;
         try
