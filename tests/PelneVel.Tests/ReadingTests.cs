@@ -24,7 +24,7 @@ public class ReadingTests
             Assert.True(Field<bool>(form, "_moreAvailable"));
             Assert.Equal("60", Field<TreeView>(form, "treeAccounts").Nodes[0].Nodes[0].Text.Split('(', ')')[1]);
             await CallAsync(form, "LoadMoreAsync");
-            Assert.Equal(60, View(form).Count);
+            await Until(() => View(form).Count == 60); // the list may have asked for the page itself
             Assert.Equal("Mail 1", View(form)[59].Subject);
             Assert.False(Field<bool>(form, "_moreAvailable"));
         }, alice);
