@@ -260,14 +260,14 @@ public partial class Form1 : Form
         this.splitRight.Orientation = System.Windows.Forms.Orientation.Horizontal;
         this.splitRight.SplitterWidth = 6;
         this.splitRight.Panel1.Controls.Add(this.lvMessages);
-        this.splitRight.Panel1MinSize = 260;
+        this.splitRight.Panel1MinSize = 120;
         this.splitRight.Panel2.Controls.Add(this.tabBody);
         this.splitRight.Panel2.Controls.Add(this.flpAttachments);
         this.splitRight.Panel2.Controls.Add(this.tsDetail);
         this.splitRight.Panel2.Controls.Add(this.pnlHeader);
         this.splitRight.Panel2MinSize = 320;
         this.splitRight.Size = new System.Drawing.Size(816, 464);
-        this.splitRight.SplitterDistance = 400;
+        this.splitRight.SplitterDistance = 138;
         this.splitRight.TabIndex = 0;
 
         // lvMessages

@@ -47,6 +47,8 @@ public class ReadingTests
             Assert.Contains("bob@localhost", Field<RichTextBox>(form, "txtHeaders").Text);
             Assert.Equal("Hello Alice", Field<TextBox>(form, "txtBody").Text.Trim());
             Assert.Equal("notes.txt", Field<FlowLayoutPanel>(form, "flpAttachments").Controls[0].Text);
+            var split = Field<SplitContainer>(form, "splitRight"); // at the default size the reading pane gets the larger part
+            Assert.True(split.Panel2.Height > split.Panel1.Height, $"list {split.Panel1.Height} px, reading pane {split.Panel2.Height} px");
             Assert.Equal(Loc.T("folder.allMail"), Field<TreeView>(form, "treeAccounts").Nodes[0].Nodes[0].Text);
             var parts = Field<MimeMessage>(form, "_openMessage").Attachments.OfType<MimePart>().ToList();
             Call(form, "SaveAttachmentsTo", parts, saveDir);
