@@ -262,15 +262,14 @@ public partial class Form1 : Form
         return new[] { "spam", "junk", "bulk" }.Any(w => name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0);
     }
 
-    private (string folder, uint uid)? SelectedKey()
+    private (string folder, uint uid)? SelectedKey() => SelectedMail() is { } mail ? (mail.FolderPath, mail.Uid) : null;
+
+    private MailSummary? SelectedMail()
     {
         if (lvMessages.SelectedIndices.Count != 1) return null;
         int idx = lvMessages.SelectedIndices[0];
-        return idx >= 0 && idx < _view.Count ? (_view[idx].FolderPath, _view[idx].Uid) : null;
+        return idx >= 0 && idx < _view.Count ? _view[idx] : null;
     }
-
-    private MailSummary? SelectedMail() =>
-        SelectedKey() is { } key ? _view.First(m => m.Uid == key.uid && m.FolderPath == key.folder) : null;
 
     // The ticked mails, else the selected one.
     private List<MailSummary> GetBulkTargets()

@@ -54,25 +54,35 @@ public static class ImapService
         var client = new ImapClient();
         try
         {
-            var security = account.ImapUseSsl ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.StartTls;
-            await client.ConnectAsync(account.ImapHost, account.ImapPort, security, ct);
-            if (account.Auth == AuthMethod.MicrosoftOAuth)
-            {
-                var token = await MicrosoftOAuthService.GetAccessTokenAsync(
-                    MicrosoftOAuthService.ResolveClientId(), account.OAuthUserId,
-                    MicrosoftOAuthService.ImapScopes, ct);
-                await client.AuthenticateAsync(new SaslMechanismOAuth2(account.Username, token), ct);
-            }
-            else
-            {
-                await client.AuthenticateAsync(account.Username, account.Password, ct);
-            }
+            await SignInAsync(client, account, account.ImapHost, account.ImapPort, account.ImapUseSsl,
+                MicrosoftOAuthService.ImapScopes, ct);
             return client;
         }
         catch
         {
             client.Dispose();
             throw;
+        }
+    }
+
+    /// <summary>
+    /// Connects an IMAP or SMTP client (implicit TLS, else STARTTLS) and signs in with the
+    /// account's Microsoft token or its password.
+    /// </summary>
+    internal static async Task SignInAsync(MailService client, EmailAccount account, string host, int port, bool useSsl,
+        string[] oauthScopes, CancellationToken ct)
+    {
+        var security = useSsl ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.StartTls;
+        await client.ConnectAsync(host, port, security, ct);
+        if (account.Auth == AuthMethod.MicrosoftOAuth)
+        {
+            var token = await MicrosoftOAuthService.GetAccessTokenAsync(
+                MicrosoftOAuthService.ResolveClientId(), account.OAuthUserId, oauthScopes, ct);
+            await client.AuthenticateAsync(new SaslMechanismOAuth2(account.Username, token), ct);
+        }
+        else
+        {
+            await client.AuthenticateAsync(account.Username, account.Password, ct);
         }
     }
 
@@ -316,6 +326,13 @@ public static class ImapService
         return (done, skipped, missing);
     }
 
+    /// <summary>Deletes the given mail of the open folder for good.</summary>
+    private static async Task ExpungeUidsAsync(IMailFolder folder, IList<UniqueId> uids, CancellationToken ct)
+    {
+        await folder.AddFlagsAsync(uids, MessageFlags.Deleted, true, ct);
+        await folder.ExpungeAsync(uids, ct);
+    }
+
     private static string Counted(string key, int count) => count > 0 ? Loc.T(key, count) : "";
 
     public static async Task<MailActionResult> MarkManySeenAsync(EmailAccount account, IEnumerable<MailRef> refs, bool seen,
@@ -372,8 +389,7 @@ public static class ImapService
             var inInbox = await FindInInboxAsync(folders.Inbox, list, ct);
             if (inInbox.Count == 0) return new MailActionResult(false, Loc.T("im.noNeedArchiveMany"));
             progress?.Report(Loc.T("im.prog.removingFromInbox", inInbox.Count));
-            await folders.Inbox.AddFlagsAsync(inInbox, MessageFlags.Deleted, true, ct);
-            await folders.Inbox.ExpungeAsync(inInbox, ct);
+            await ExpungeUidsAsync(folders.Inbox, inInbox, ct);
             result = new(true, Loc.T("im.res.archivedRemoved", inInbox.Count) + Counted("im.res.skipped", list.Count - inInbox.Count));
         }
         else return new MailActionResult(false, Loc.T("im.archiveNotFound"));
@@ -414,8 +430,7 @@ public static class ImapService
                 }
                 else
                 {
-                    await folder.AddFlagsAsync(uids, MessageFlags.Deleted, true, ct);
-                    await folder.ExpungeAsync(uids, ct);
+                    await ExpungeUidsAsync(folder, uids, ct);
                 }
             }, ct);
         if (viaTrash.Count > 0)
@@ -427,8 +442,7 @@ public static class ImapService
                 inTrash.AddRange(await folders.Trash!.SearchAsync(SearchQuery.HeaderContains("Message-ID", id), ct));
             if (inTrash.Count > 0)
             {
-                await folders.Trash!.AddFlagsAsync(inTrash, MessageFlags.Deleted, true, ct);
-                await folders.Trash!.ExpungeAsync(inTrash, ct);
+                await ExpungeUidsAsync(folders.Trash!, inTrash, ct);
             }
         }
         await client.DisconnectAsync(true, CancellationToken.None);
@@ -461,8 +475,7 @@ public static class ImapService
                 result = new(false, Loc.T(path == folders.Inbox.FullName ? "im.msgNotInInbox" : "im.noNeedArchive"));
             else
             {
-                await folders.Inbox.AddFlagsAsync(inInbox, MessageFlags.Deleted, true, ct);
-                await folders.Inbox.ExpungeAsync(inInbox, ct);
+                await ExpungeUidsAsync(folders.Inbox, inInbox, ct);
                 result = new(true, Loc.T("im.archivedRemoved"));
             }
         }

@@ -1,5 +1,4 @@
 using MailKit.Net.Smtp;
-using MailKit.Security;
 using MimeKit;
 using PelneVel.Models;
 
@@ -22,19 +21,8 @@ public static class SmtpService
         using var client = new SmtpClient();
         // UseSsl picks implicit TLS; otherwise STARTTLS is required and the connect fails when the
         // server does not offer it.
-        var security = account.SmtpUseSsl ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.StartTls;
-        await client.ConnectAsync(account.SmtpHost, account.SmtpPort, security, ct);
-        if (account.Auth == AuthMethod.MicrosoftOAuth)
-        {
-            var token = await MicrosoftOAuthService.GetAccessTokenAsync(
-                MicrosoftOAuthService.ResolveClientId(), account.OAuthUserId,
-                MicrosoftOAuthService.SmtpScopes, ct);
-            await client.AuthenticateAsync(new SaslMechanismOAuth2(account.Username, token), ct);
-        }
-        else
-        {
-            await client.AuthenticateAsync(account.Username, account.Password, ct);
-        }
+        await ImapService.SignInAsync(client, account, account.SmtpHost, account.SmtpPort, account.SmtpUseSsl,
+            MicrosoftOAuthService.SmtpScopes, ct);
         await client.SendAsync(message, ct);
         // Disconnect ignores the caller's token so the session closes cleanly after a successful
         // send.
