@@ -33,21 +33,6 @@ public partial class Form1 : Form
     }
 
     /// <summary>
-    /// SaveFolderCache and PersistFolderCache both call MailCache.Save.
-    /// </summary>
-    internal static void SaveFolderCache(PelneVel.Models.FolderCache c)
-        => PelneVel.Services.MailCache.Save(c);
-
-    internal static void PersistFolderCache(PelneVel.Models.FolderCache c)
-        => PelneVel.Services.MailCache.Save(c);
-
-    /// <summary>Tiny helper: set the status bar text.</summary>
-    private void SetStatus(string m)
-    {
-        lblStatus.Text = m;
-    }
-
-    /// <summary>
     /// Bring the window to the front and show the message picked from the
     /// search results.
     /// </summary>
@@ -67,7 +52,7 @@ public partial class Form1 : Form
     private async void MarkSelectedNotSpam()
     {
         if (lvMessages.SelectedIndices.Count != 1) return;
-        if (treeAccounts.SelectedNode?.Tag is not FolderRef node) return;
+        if (treeAccounts.SelectedNode?.Tag is not FolderRef folder) return;
         int idx = lvMessages.SelectedIndices[0];
         // Guards against the selection pointing past _view, for example after the list was
         // rebuilt.
@@ -79,8 +64,7 @@ public partial class Form1 : Form
         var senderAddr = mail.FromAddress;
         if (string.IsNullOrEmpty(senderAddr))
         {
-            var fromMsg = _openMessage;
-            senderAddr = fromMsg?.From.Mailboxes.FirstOrDefault()?.Address ?? "";
+            senderAddr = _openMessage?.From.Mailboxes.FirstOrDefault()?.Address ?? "";
         }
         if (string.IsNullOrEmpty(senderAddr))
         {
@@ -89,7 +73,7 @@ public partial class Form1 : Form
                 // This has its own 30-second limit, separate from the 5-minute limit on the move.
                 // A failed or timed-out lookup just leaves the address empty.
                 using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(30));
-                senderAddr = await ImapService.GetSenderAddressAsync(node.Account, mail.FolderPath, mail.UniqueId, mail.MessageId, cts.Token);
+                senderAddr = await ImapService.GetSenderAddressAsync(folder.Account, mail.FolderPath, mail.UniqueId, mail.MessageId, cts.Token);
             }
             catch { }
         }
@@ -111,12 +95,12 @@ public partial class Form1 : Form
         {
             var progress = new Progress<string>(m => lblStatus.Text = m);
             using var cts = new CancellationTokenSource(TimeSpan.FromMinutes(5));
-            int moved = await ImapService.MarkNotSpamAsync(node.Account, senderAddr.Length > 0 ? senderAddr : null,
+            int moved = await ImapService.MarkNotSpamAsync(folder.Account, senderAddr.Length > 0 ? senderAddr : null,
                 mail.FolderPath, mail.UniqueId, progress, cts.Token);
             // Clears the detail pane before reloading so it never shows a message that is no
             // longer in the list.
             ClearDetail();
-            await LoadFolderAsync(node);
+            await LoadFolderAsync(folder);
             SelectTopAndOpen();
             // A moved count of 0 means nothing matched; this is reported as a status, not as an
             // error.
@@ -139,7 +123,7 @@ public partial class Form1 : Form
     private async void BlacklistSelected()
     {
         if (lvMessages.SelectedIndices.Count != 1) return;
-        if (treeAccounts.SelectedNode?.Tag is not FolderRef node) return;
+        if (treeAccounts.SelectedNode?.Tag is not FolderRef folder) return;
         var idx = lvMessages.SelectedIndices[0];
         if (idx < 0 || idx >= _view.Count) return;
         var mail = _view[idx];
@@ -161,7 +145,7 @@ public partial class Form1 : Form
             // still runs; only failures after this point reach the outer catch.
             try
             {
-                var res = await ImapService.MoveManyToTrashAsync(node.Account,
+                var res = await ImapService.MoveManyToTrashAsync(folder.Account,
                     new[] { new ImapService.MailRef(mail.FolderPath, mail.UniqueId, mail.MessageId) },
                     progress, cts.Token);
                 trashed = res.Changed;
@@ -177,14 +161,13 @@ public partial class Form1 : Form
             string senderAddr = mail.FromAddress;
             if (string.IsNullOrEmpty(senderAddr))
             {
-                var fromMsg = _openMessage;
-                senderAddr = fromMsg?.From.Mailboxes.FirstOrDefault()?.Address ?? "";
+                senderAddr = _openMessage?.From.Mailboxes.FirstOrDefault()?.Address ?? "";
             }
             if (string.IsNullOrEmpty(senderAddr))
             {
                 try
                 {
-                    senderAddr = await ImapService.GetSenderAddressAsync(node.Account, mail.FolderPath,
+                    senderAddr = await ImapService.GetSenderAddressAsync(folder.Account, mail.FolderPath,
                         mail.UniqueId, mail.MessageId, cts.Token);
                 }
                 catch { }
@@ -197,17 +180,17 @@ public partial class Form1 : Form
             {
                 // This shares the 5-minute token with the trash move, so both steps together must
                 // finish inside that limit.
-                purged = await ImapService.BlacklistPurgeAsync(node.Account, senderAddr, progress, cts.Token);
-                BlacklistStore.Add(node.Account.Id, senderAddr);
+                purged = await ImapService.BlacklistPurgeAsync(folder.Account, senderAddr, progress, cts.Token);
+                BlacklistStore.Add(folder.Account.Id, senderAddr);
             }
             // Drops the row locally so it disappears even if the trash move failed; the key is UID
             // plus folder path, compared case-insensitively, because UIDs are only unique within
             // one folder.
             _view.RemoveAll(m => m.Uid == mail.Uid && string.Equals(m.FolderPath, mail.FolderPath, StringComparison.OrdinalIgnoreCase));
             _checkedKeys.Remove((mail.FolderPath, mail.Uid));
-            RemoveFromCache(node, mail);
+            RemoveFromCache(folder, mail);
             ClearDetail();
-            await LoadFolderAsync(node);
+            await LoadFolderAsync(folder);
             SelectTopAndOpen();
             // Example: a trashed message plus 4 purged gives a total of 5. If the trash failed,
             // the error-specific text shows only the purged count.
