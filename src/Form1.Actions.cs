@@ -1,15 +1,6 @@
-using System.Security.Cryptography;
 using PelneVel.Forms;
 using PelneVel.Models;
 using PelneVel.Services;
-using Microsoft.Web.WebView2.Core;
-using MailKit;
-using MailKit.Net.Imap;
-using MailKit.Security;
-using MailKit.Search;
-using MailKit.Net.Pop3;
-using MimeKit;
-using MimeKit.Utils;
 
 namespace PelneVel
 {

@@ -1,16 +1,6 @@
 using System;
-using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Drawing;
-using System.Net.Http;
-using System.Text.Json;
 using System.Windows.Forms;
-using MailKit;
-using MailKit.Net.Imap;
-using MailKit.Net.Pop3;
-using MailKit.Search;
-using Microsoft.Identity.Client;
-using MimeKit;
 
 namespace PelneVel;
 

@@ -1,9 +1,5 @@
-using System.Drawing.Text;
 using PelneVel.Models;
 using PelneVel.Services;
-using MimeKit;
-using Microsoft.Identity.Client;
-using Timer = System.Windows.Forms.Timer;
 
 namespace PelneVel;
 

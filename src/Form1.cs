@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -13,7 +12,6 @@ using PelneVel.Forms;
 using PelneVel.Models;
 using PelneVel.Services;
 using Microsoft.Web.WebView2.WinForms;
-using MimeKit;
 
 namespace PelneVel
 {
