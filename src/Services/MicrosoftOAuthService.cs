@@ -93,9 +93,9 @@ public static class MicrosoftOAuthService
         var result = await GetApp(clientId).AcquireTokenInteractive(AllScopes)
             .WithPrompt(Prompt.SelectAccount)
             .ExecuteAsync(ct);
-        var account = result.Account?.Username ?? "";
+        var email = result.Account?.Username ?? "";
         var userId = result.Account?.HomeAccountId?.Identifier ?? "";
-        return (account, userId);
+        return (email, userId);
     }
 
     /// <summary>Silent token refresh for a specific, already-signed-in account for IMAP or SMTP.</summary>
