@@ -8,7 +8,7 @@ using PelneVel.Models;
 namespace PelneVel.Services;
 
 /// <summary>
-/// IMAP side of every job: folder sync into the cache, actions on mail, search and the Sent copy.
+/// IMAP side of the client: folder sync into the cache, actions on mail, search and the Sent copy.
 /// Each call opens its own connection, like SmtpService.
 /// </summary>
 public static class ImapService
