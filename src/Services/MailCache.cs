@@ -27,7 +27,7 @@ public static class MailCache
     }
 
     /// <summary>
-    /// One file per folder kind, named after the enum value, e.g. Inbox.json.
+    /// One file per folder kind, named after the enum value, e.g. AllMail.json.
     /// </summary>
     private static string FilePath(string accountId, MailFolderKind kind) =>
         Path.Combine(CacheDir(accountId), kind + ".json");
