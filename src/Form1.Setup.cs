@@ -294,7 +294,7 @@ public partial class Form1 : Form
         _openMessage = null;
         txtHeaders.Clear();
         txtBody.Clear();
-        foreach (Control c in flpAttachments.Controls.Cast<Control>().ToArray()) c.Dispose();
+        foreach (var c in flpAttachments.Controls.Cast<Control>().ToArray()) c.Dispose();
         flpAttachments.Visible = false;
         if (_webReady) webBody.NavigateToString("<html></html>");
         SetDetailButtons(false, false, false, false);
